@@ -1,0 +1,94 @@
+namespace Ixdalin.Intrusion.Api.Application.Services.DeviceTypes
+{
+    #region Using Directives
+
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+
+    using Ixdalin.Intrusion.Api.Models;
+    using Ixdalin.Intrusion.Api.Properties;
+
+    using Microsoft.Extensions.Logging;
+
+    #endregion Using Directives
+
+    internal class DeviceTypeProvider : IDeviceTypeProvider
+    {
+        private readonly Dictionary<string, DeviceType> _deviceTypes;
+        private readonly ILogger<DeviceTypeProvider> _logger;
+
+        public DeviceTypeProvider(ILogger<DeviceTypeProvider> logger)
+        {
+            _logger = logger ?? throw new ArgumentNullException(nameof(logger));
+            var devices = BuildDeviceTypes();
+
+            // Validate identifier length
+            foreach (var device in devices)
+            {
+                if (device.Id.Length > 50)
+                {
+                    throw new Exception("Max. device type identifier length exceeded");
+                }
+
+                if (device.DomainId.Length > 8)
+                {
+                    throw new Exception("Max. domain length exceeded");
+                }
+
+                // Apply common device family customizations
+                if (device.DeviceFamily == "DeviceFamilies.IPanels")
+                {
+                    device.StateTypeIds.AddRange(new[] { "CONNECTION", "POWER_BAT", "POWER_AC", "EVENTLOG" });
+                    device.EventTypeIds.AddRange(new[] { "IPANEL.ST.CON.ONLINE", "IPANEL.ST.CON.OFFLINE", "IPANEL.ST.EVENTLOG.OK", "IPANEL.ST.EVENTLOG.ALERT", "IPANEL.ST.EVENTLOG.UNKNOWN", "IPANEL.ST.EVENTLOG.OVERFLOW", "IPANEL.ST.PWR.OK", "IPANEL.ST.PWR.ALERT", "IPANEL.ST.PWR.UNKNOWN", "IPANEL.ST.BAT.OK", "IPANEL.ST.BAT.ALERT", "IPANEL.ST.BAT.MISSING", "IPANEL.ST.BAT.UNKNOWN" });
+                    device.CommandTypeIds.AddRange(new[] { "IPanel_SyncTime" });
+                }
+                else if (device.DeviceFamily == "DeviceFamilies.IPoints")
+                {
+                    device.EventTypeIds.AddRange(new[] { "POINT.FAULT.ST.NORMAL", "POINT.FAULT.ST.FAULTED", "POINT.FAULT.ST.BYPASSED", "POINT.FAULT.ST.UNKNOWN", "POINT.ST.NORMAL", "POINT.ST.SHORT", "POINT.ST.OPEN", "POINT.ST.MISSING", "POINT.ST.UNKNOWN" });
+                    device.CommandTypeIds.AddRange(new[] { "IPoint_Bypass", "IPoint_UnBypass" });
+                    device.StateTypeIds.AddRange(new[] { "INTRUSION_POINT", "INTRUSION_POINT_FAULTED" });
+                }
+            }
+
+            _deviceTypes = devices.ToDictionary(x => x.Id);
+        }
+
+        public DeviceType GetDeviceType(string deviceTypeId)
+        {
+            if (string.IsNullOrEmpty(deviceTypeId))
+            {
+                throw new ArgumentNullException(nameof(deviceTypeId));
+            }
+
+            _logger.LogDebug("Received request for device type: {0}", deviceTypeId);
+            return _deviceTypes.TryGetValue(deviceTypeId, out var deviceType) ? deviceType : null;
+        }
+
+        public IReadOnlyList<DeviceType> GetDeviceTypes()
+        {
+            _logger.LogDebug("Received request for devices types");
+            return _deviceTypes.Values.ToList().AsReadOnly();
+        }
+
+        private static IEnumerable<DeviceType> BuildDeviceTypes() =>
+            new[] {
+                new DeviceType("IPanel_B9512G", "IP", Resource.DeviceTypeName_B9512G, null, "DeviceFamilies.IPanels"),
+                new DeviceType("IPanel_B8512G", "IP", Resource.DeviceTypeName_B8512G, null, "DeviceFamilies.IPanels"),
+                new DeviceType("IPanel_B6512", "IP", Resource.DeviceTypeName_B6512, null, "DeviceFamilies.IPanels"),
+                new DeviceType("IPanel_B5512", "IP", Resource.DeviceTypeName_B5512, null, "DeviceFamilies.IPanels"),
+                new DeviceType("IPanel_B4512", "IP", Resource.DeviceTypeName_B4512, null, "DeviceFamilies.IPanels"),
+                new DeviceType("IPanel_B3512", "IP", Resource.DeviceTypeName_B3512, null, "DeviceFamilies.IPanels"),
+                new DeviceType("IPoint_AuxPowerSupplyACSupervision", "IP", Resource.DeviceTypeName_Point_AuxPowerSupplyACSupervision, null, "DeviceFamilies.IPoints"),
+                new DeviceType("IPoint_Fire", "IP", Resource.DeviceTypeName_Point_Fire, null, "DeviceFamilies.IPoints"),
+                new DeviceType("IPoint_GasPoint", "IP", Resource.DeviceTypeName_Point_GasPoint, null, "DeviceFamilies.IPoints"),
+                new DeviceType("IPoint_InteriorArmedAndDisarmedResponse", "IP", Resource.DeviceTypeName_Point_InteriorArmedAndDisarmedResponse, null, "DeviceFamilies.IPoints"),
+                new DeviceType("IPoint_InteriorFollowerArmedAndDisarmedResponse", "IP", Resource.DeviceTypeName_Point_InteriorFollowerArmedAndDisarmedResponse, null, "DeviceFamilies.IPoints"),
+                new DeviceType("IPoint_PerimeterArmedAndDisarmedResponse", "IP", Resource.DeviceTypeName_Point_PerimeterArmedAndDisarmedResponse, null, "DeviceFamilies.IPoints"),
+                new DeviceType("IPoint_KeySwitchMaintained", "IP", Resource.DeviceTypeName_Point_KeySwitchMaintained, null, "DeviceFamilies.IPoints"),
+                new DeviceType("IPoint_KeySwitchMomentary", "IP", Resource.DeviceTypeName_Point_KeySwitchMomentary, null, "DeviceFamilies.IPoints"),
+                new DeviceType("IPoint_OpenClosePoint", "IP", Resource.DeviceTypeName_Point_OpenClosePoint, null, "DeviceFamilies.IPoints"),
+                new DeviceType("IPoint_TwentyFourHourArmedResponse", "IP", Resource.DeviceTypeName_Point_TwentyFourHourArmedResponse, null, "DeviceFamilies.IPoints"),
+            };
+    }
+}

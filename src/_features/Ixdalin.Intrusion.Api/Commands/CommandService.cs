@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Ixdalin.Intrusion.Api.Models;
+using Ixdalin.Intrusion.Sdk.Integration.CommandHandlers;
+using Microsoft.Extensions.Logging;
+
+namespace Ixdalin.Intrusion.Api.Application.Services.Commands
+{
+    /// <summary>
+    /// Default implementation for <see cref="ICommandService"/>.
+    /// </summary>
+    internal class CommandService : ICommandService
+    {
+        private readonly ILogger<CommandService> _logger;
+        private readonly IReadOnlyList<ICommandHandler> _commandHandlers;
+
+        public CommandService(ILogger<CommandService> logger, IEnumerable<ICommandHandler> commandHandlers)
+        {
+            _logger = logger ?? throw new ArgumentNullException(nameof(logger));
+            _commandHandlers = commandHandlers?.ToList() ?? throw new ArgumentNullException(nameof(commandHandlers));
+        }
+
+        public async Task<CommandResult> ExecuteCommandAsync(CommandContext context)
+        {
+            if (context == null)
+            {
+                throw new ArgumentNullException(nameof(context));
+            }
+
+            foreach (var commandHandler in _commandHandlers)
+            {
+                try
+                {
+                    var main = await commandHandler.HandleCommandAsync(context.CommandTypeId, context.DeviceId);
+                    if (!(main is null))
+                    {
+                        if (main.IsNotFound)
+                        {
+                            return CommandResult.NotFound(main.Message);
+                        }
+
+                        return main.Success
+                                   ? CommandResult.Ok()
+                                   : CommandResult.Error(main.ErrorCode, main.Message);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, "Command handler crashed while executing command: '{0}' for device: '{1}'",
+                                    context.CommandTypeId, context.DeviceId);
+                }
+            }
+
+            return CommandResult.NotFound("There is no command handler for command type " + context.CommandTypeId);
+        }
+
+        public async Task<IEnumerable<CommandResult>> ExecuteBulkCommandAsync(BulkCommandContext context)
+        {
+            if (context == null)
+            {
+                throw new ArgumentNullException(nameof(context));
+            }
+
+            var results = new List<CommandResult>();
+
+            foreach (var commandHandler in _commandHandlers)
+            {
+                try
+                {
+                    var main = await commandHandler.HandleCommandAsync(context.CommandTypeId, context.DeviceIds);
+                    if (!(main is null))
+                    {
+                        foreach (var acr in main)
+                        {
+                            if (acr.IsNotFound)
+                            {
+                                results.Add(CommandResult.NotFound(acr.Message));
+                            }
+                            else if (acr.Success)
+                            {
+                                results.Add(CommandResult.Ok());
+                            }
+                            else
+                            {
+                                results.Add(CommandResult.Error(acr.ErrorCode, acr.Message));
+                            }
+                        }
+
+                        return results;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, "Command handler crashed while executing command type: '{0}' for devices: '{1}'",
+                                     context.CommandTypeId, string.Join(", ", context.DeviceIds));
+                }
+            }
+
+            return new[] { CommandResult.NotFound("There is no command handler for command type: " + context.CommandTypeId) };
+        }
+    }
+}
