@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Ixdalin.Ace.Core.ConfigurationSetting;
 using Ixdalin.Ace.Core.Extensions;
 using Ixdalin.Intrusion.Api.Application.Services.OptionsProvider;
 using Ixdalin.Intrusion.Rps.Integration.Configuration;

@@ -4,7 +4,6 @@ using Ixdalin.MessageBroker.Contracts.RequestResponse;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.KeyValues;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.RpsApiConfiguration;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.States;
-using Ixdalin.MessageBroker.Contracts.Versioning;
 using Ixdalin.MessageBroker.Integration;
 using Ixdalin.MessageBroker.Integration.Configuration;
 using MassTransit;

@@ -31,11 +31,11 @@ namespace Ixdalin.Intrusion.Api.Models
             string name,
             string description,
             string deviceTypeId,
-            string parentDeviceId,
-            string parentAreaId,
-            IEnumerable<string> capabilities,
-            IEnumerable<string> tags,
-            IDictionary<string, string> properties)
+            string parentDeviceId = null,
+            string parentAreaId = null,
+            IEnumerable<string> capabilities = null,
+            IEnumerable<string> tags = null,
+            IDictionary<string, string> properties = null)
         {
             if (string.IsNullOrEmpty(id))
             {

@@ -8,6 +8,7 @@ using Ixdalin.Intrusion.Api.Application.Services.Panels;
 using Ixdalin.Intrusion.Api.Models;
 using Ixdalin.Intrusion.Api.Properties;
 using Ixdalin.MessageBroker.Contracts.Payloads;
+using Area = Ixdalin.Intrusion.Api.Models.Area;
 
 namespace Ixdalin.Intrusion.Api.Application.Services.Areas
 {
@@ -49,17 +50,18 @@ namespace Ixdalin.Intrusion.Api.Application.Services.Areas
 
         public async Task<AreaQueryResponse> QueryAsync(AreaQuery query)
         {
-            var panels = await GetPanelsAsync(query);
+            var panels = await GetPanelsAsync(query.UserContext);
 
             var tasks = panels.Select(panel => _panelAreaService
                 .GetAllAsync(panel.Id, query.AreaId, query.AreaTypeId)).ToList();
 
             await Task.WhenAll(tasks);
 
-            var areas = tasks.SelectMany(x => x.GetAwaiter().GetResult())
+            var areas = tasks.SelectMany(x => x.GetAwaiter().GetResult()).Skip(query.Skip).Take(query.Take + 1)
                 .Select(pa => _mapper.Map<Ace.Integration.Models.AcePanelArea, Area>(pa)).ToList();
 
-            return new AreaQueryResponse(areas);
+            int? nextPage = areas.Count > query.Take ? query.Skip + query.Take : (int?)null;
+            return new AreaQueryResponse(areas.Take(query.Take), nextPage);
         }
 
                 /// <summary>

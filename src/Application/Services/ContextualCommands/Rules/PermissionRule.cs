@@ -3,6 +3,7 @@ using Ixdalin.Intrusion.Api.Application.Services.ContextualCommands.RuleContexts
 using Ixdalin.Intrusion.Api.Configuration;
 using Ixdalin.Intrusion.Api.Models;
 using Ixdalin.MessageBroker.Contracts.Payloads;
+using CommandType = Ixdalin.Intrusion.Api.Models.CommandType;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -6,6 +6,7 @@ using Ixdalin.Intrusion.Api.Application.Services.ContextualCommands.RuleContexts
 using Ixdalin.Intrusion.Api.Models;
 using Ixdalin.Intrusion.Api.Models.ContextualCommands;
 using Ixdalin.MessageBroker.Contracts.Payloads;
+using CommandContext = Ixdalin.Intrusion.Api.Models.ContextualCommands.CommandContext;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using Ixdalin.Intrusion.Api.Models;
 using Ixdalin.Intrusion.Api.Models.ContextualCommands;
 using Ixdalin.MessageBroker.Contracts.Payloads;
+using Area = Ixdalin.Intrusion.Api.Models.Area;
+using AreaType = Ixdalin.Intrusion.Api.Models.AreaType;
 
 namespace Ixdalin.Intrusion.Api.Application.Services.ContextualCommands.RuleContexts
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using Ixdalin.Intrusion.Api.Models;
 using Ixdalin.Intrusion.Api.Models.ContextualCommands;
 using Ixdalin.MessageBroker.Contracts.Payloads;
+using CommandType = Ixdalin.Intrusion.Api.Models.CommandType;
 
 namespace Ixdalin.Intrusion.Api.Application.Services.ContextualCommands.RuleContexts
 {

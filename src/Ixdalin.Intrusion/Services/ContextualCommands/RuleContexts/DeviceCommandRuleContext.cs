@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using Ixdalin.Intrusion.Api.Models;
 using Ixdalin.MessageBroker.Contracts.Payloads;
+using Device = Ixdalin.Intrusion.Api.Models.Device;
+using DeviceType = Ixdalin.Intrusion.Api.Models.DeviceType;
 
 namespace Ixdalin.Intrusion.Api.Application.Services.ContextualCommands.RuleContexts
 {
