@@ -3,11 +3,13 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Ixdalin.Ams;
 using Ixdalin.MessageBroker.Contracts.Facts.Versions;
 using Ixdalin.MessageBroker.Contracts.Payloads;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.DeviceTypes;
+using Ixdalin.MessageBroker.Contracts.RequestResponse.States;
 using MassTransit;
 using Xunit;
 
@@ -96,7 +98,8 @@ namespace Ixdalin.Intrusion.Api.Tests
 
         public async Task DisposeAsync()
         {
-            _service.Kill(true);
+            // Stopped as a service manager stops it.
+            Process.Start("kill", $"-TERM {_service.Id}").WaitForExit();
             await _service.WaitForExitAsync();
             await Bus.StopAsync();
             Rabbitmqctl("delete_vhost", _virtualHost);
@@ -109,6 +112,40 @@ namespace Ixdalin.Intrusion.Api.Tests
         {
             var client = Bus.CreateRequestClient<TRequest>(RequestTimeout.After(s: seconds));
             return (await client.GetResponse<TResponse>(values)).Message;
+        }
+
+        /// <summary>
+        /// Changes the ACE data file at once, as the ACE database changes.
+        /// </summary>
+        public void ChangeData(Action<JsonNode> change)
+        {
+            var data = JsonNode.Parse(File.ReadAllText(DataFile));
+            change(data);
+            File.WriteAllText(DataFile + ".new", data.ToJsonString());
+            File.Move(DataFile + ".new", DataFile, true);
+        }
+
+        /// <summary>
+        /// The value of a state of an entity, as the AMS state service holds it, with the entity's division.
+        /// </summary>
+        public async Task<(string Value, string DivisionId)> StateAsync(string entityId, string stateTypeId)
+        {
+            var response = await RequestAsync<IStatesRequest, IStatesResponse>(new { EntityIds = new[] { entityId }, StateTypeIds = new[] { stateTypeId } });
+            var state = response.States.SingleOrDefault();
+            return (state?.StateValue.Value, state?.Entity.DivisionId);
+        }
+
+        /// <summary>
+        /// Waits until <paramref name="condition"/> holds, for 20 seconds at most.
+        /// </summary>
+        public static async Task EventuallyAsync(Func<Task<bool>> condition)
+        {
+            var stopwatch = Stopwatch.StartNew();
+            while (!await condition())
+            {
+                Assert.True(stopwatch.Elapsed < TimeSpan.FromSeconds(20), "The condition did not come to hold in time.");
+                await Task.Delay(200);
+            }
         }
 
         /// <summary>
