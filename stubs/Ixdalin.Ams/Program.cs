@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixdalin.Ace.Core.Extensions;
@@ -97,7 +98,7 @@ every request verb takes --domain (default IP)";
                     return 2;
                 }
 
-                Console.WriteLine(JsonSerializer.Serialize(reply, reply.GetType(), new JsonSerializerOptions { WriteIndented = true }));
+                Console.WriteLine(JsonSerializer.Serialize(reply, reply.GetType(), new JsonSerializerOptions { WriteIndented = true, Converters = { new JsonStringEnumConverter() } }));
                 return 0;
             }
             catch (RequestTimeoutException)

@@ -27,7 +27,10 @@ namespace Ixdalin.Intrusion.Api.Tests
             File.WriteAllText(_file, data.ToJsonString());
         }
 
-        public T Resolve<T>()
+        /// <summary>
+        /// Resolves <typeparamref name="T"/> with the ACE stand-in and the <paramref name="services"/> given.
+        /// </summary>
+        public T Resolve<T>(params object[] services)
         {
             var builder = new ContainerBuilder();
             builder.RegisterGeneric(typeof(NullLogger<>)).As(typeof(ILogger<>));
@@ -37,6 +40,11 @@ namespace Ixdalin.Intrusion.Api.Tests
             builder.RegisterModule<AceIntegrationModule>();
             builder.RegisterType<PanelCredentialService>().As<IPanelCredentialService>();
             builder.RegisterType<T>();
+            foreach (var service in services)
+            {
+                builder.RegisterInstance(service).AsImplementedInterfaces();
+            }
+
             return builder.Build().Resolve<T>();
         }
 
