@@ -48,6 +48,8 @@ namespace Ixdalin.Intrusion.Api.Tests
             return builder.Build().Resolve<T>();
         }
 
+        public JsonNode Read() => JsonNode.Parse(File.ReadAllText(_file));
+
         public void Dispose() => File.Delete(_file);
     }
 }

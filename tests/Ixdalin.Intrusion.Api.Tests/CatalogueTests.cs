@@ -24,9 +24,11 @@ namespace Ixdalin.Intrusion.Api.Tests
         }
 
         [Fact]
-        public void Service_starts_and_logs_no_error()
+        public async Task Service_starts_and_logs_no_error()
         {
-            var log = _service.Log.ToList();
+            // Up to its first synchronization, which asks the AMS for the RPS-API endpoint.
+            await ServiceFixture.EventuallyAsync(() => Task.FromResult(_service.Log.Any(x => x != null && x.Contains("RPS-API backend is not available"))));
+            var log = _service.Log.TakeWhile(x => x == null || !x.Contains("RPS-API backend is not available")).ToList();
 
             Assert.Contains(log, x => x != null && x.Contains("Starting control panel sessions"));
             Assert.DoesNotContain(log, x => x != null && x.Contains(" ERR "));

@@ -3,9 +3,15 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json;
+using System.Threading;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
+using Ixdalin.Ace.Core.Extensions;
 using Ixdalin.Ams;
+using Ixdalin.MessageBroker.Contracts.Facts.KeyValues;
 using Ixdalin.MessageBroker.Contracts.Facts.Versions;
 using Ixdalin.MessageBroker.Contracts.Payloads;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.DeviceTypes;
@@ -23,8 +29,22 @@ namespace Ixdalin.Intrusion.Api.Tests
     {
         public const string IntrusionControlClaim = "http://boschsecurity.com/claims/canissueintrusioncommands";
 
+        public const string RpsUser = "rps-admin";
+        public const string RpsPassword = "rps-password";
+
         private readonly string _virtualHost = "intrusion-tests-" + Guid.NewGuid().ToString("N");
+        private readonly CancellationTokenSource _stopRpsApi = new CancellationTokenSource();
         private Process _service;
+
+        /// <summary>
+        /// Whether the key-value store holds the RPS-API endpoint before the service starts.
+        /// </summary>
+        public bool RpsEndpointConfigured { get; init; }
+
+        /// <summary>
+        /// The address of the AMS stand-in's RPS API.
+        /// </summary>
+        public string RpsAddress { get; } = $"http://127.0.0.1:{FreePort()}/";
 
         public static string RepositoryRoot { get; } = FindRepositoryRoot();
 
@@ -60,6 +80,12 @@ namespace Ixdalin.Intrusion.Api.Tests
                 }));
             });
             await Bus.StartAsync();
+            _ = peers.ServeRpsApiAsync(new Uri(RpsAddress).Port, RpsUser, RpsPassword, _stopRpsApi.Token);
+            if (RpsEndpointConfigured)
+            {
+                await SetRpsEndpointAsync(RpsAddress, RpsPassword);
+                await EventuallyAsync(() => Task.FromResult(PeersOutput.ToString().Contains("key-value RPS-API-Endpoint set")));
+            }
 
             var configuration = Path.GetFileName(Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory)));
             var serviceDirectory = Path.Combine(RepositoryRoot, "src", "bin", configuration, "net10.0");
@@ -102,6 +128,7 @@ namespace Ixdalin.Intrusion.Api.Tests
             Process.Start("kill", $"-TERM {_service.Id}").WaitForExit();
             await _service.WaitForExitAsync();
             await Bus.StopAsync();
+            _stopRpsApi.Cancel();
             Rabbitmqctl("delete_vhost", _virtualHost);
             File.Delete(DataFile);
         }
@@ -112,6 +139,15 @@ namespace Ixdalin.Intrusion.Api.Tests
         {
             var client = Bus.CreateRequestClient<TRequest>(RequestTimeout.After(s: seconds));
             return (await client.GetResponse<TResponse>(values)).Message;
+        }
+
+        /// <summary>
+        /// Sets the RPS-API endpoint in the key-value store as the AMS does: user and password encrypted, then the whole.
+        /// </summary>
+        public Task SetRpsEndpointAsync(string address, string password)
+        {
+            var value = JsonSerializer.Serialize(new { Address = address, UserName = RpsUser.Crypt(), Password = password.Crypt() }).Crypt();
+            return Bus.Publish<IKeyValueUpdatedFact>(new { Key = "RPS-API-Endpoint", Value = value });
         }
 
         /// <summary>
@@ -168,6 +204,15 @@ namespace Ixdalin.Intrusion.Api.Tests
             using var process = Process.Start(start);
             process.WaitForExit();
             Assert.True(process.ExitCode == 0, process.StandardError.ReadToEnd());
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         private static string FindRepositoryRoot()
