@@ -25,6 +25,7 @@ using Ixdalin.MessageBroker.Contracts.RequestResponse.RpsApiConfiguration;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.States;
 using Ixdalin.MessageBroker.Integration.Options;
 using MassTransit;
+using MassTransit.RabbitMqTransport;
 
 namespace Ixdalin.Ams
 {
@@ -71,13 +72,8 @@ every request verb takes --domain (default IP)";
             }
 
             var versionFact = new TaskCompletionSource<IVersionFact>();
-            var bus = Bus.Factory.CreateUsingRabbitMq(cfg =>
+            var bus = CreateBus(broker, cfg =>
             {
-                cfg.Host(broker.Host, broker.Port, broker.VirtualHost, h =>
-                {
-                    h.Username(broker.UserName);
-                    h.Password(broker.Password);
-                });
                 if (args[0] == "version")
                 {
                     cfg.ReceiveEndpoint(e => e.Handler<IVersionFact>(context =>
@@ -115,15 +111,7 @@ every request verb takes --domain (default IP)";
         private static async Task ServeAsync(MessageBrokerSettings broker, int rpsPort, string rpsUser, string rpsPassword)
         {
             var peers = new AmsPeers(Console.Out);
-            var bus = Bus.Factory.CreateUsingRabbitMq(cfg =>
-            {
-                cfg.Host(broker.Host, broker.Port, broker.VirtualHost, h =>
-                {
-                    h.Username(broker.UserName);
-                    h.Password(broker.Password);
-                });
-                cfg.ReceiveEndpoint("ams-peers", peers.Configure);
-            });
+            var bus = CreateBus(broker, cfg => cfg.ReceiveEndpoint("ams-peers", peers.Configure));
 
             using var stop = new CancellationTokenSource();
             Console.CancelKeyPress += (_, e) =>
@@ -138,6 +126,17 @@ every request verb takes --domain (default IP)";
             await peers.ServeRpsApiAsync(rpsPort, rpsUser, rpsPassword, stop.Token);
             await bus.StopAsync();
         }
+
+        private static IBusControl CreateBus(MessageBrokerSettings broker, Action<IRabbitMqBusFactoryConfigurator> configure) =>
+            Bus.Factory.CreateUsingRabbitMq(cfg =>
+            {
+                cfg.Host(broker.Host, broker.Port, broker.VirtualHost, h =>
+                {
+                    h.Username(broker.UserName);
+                    h.Password(broker.Password);
+                });
+                configure(cfg);
+            });
 
         private static async Task<object> SendAsync(IBus bus, string verb, IReadOnlyDictionary<string, List<string>> options,
             RequestTimeout timeout, Task<IVersionFact> versionFact)

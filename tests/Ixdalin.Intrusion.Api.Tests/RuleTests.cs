@@ -10,7 +10,6 @@ using Ixdalin.Intrusion.Api.Application.Services.ContextualCommands.RuleHelpers;
 using Ixdalin.Intrusion.Api.Application.Services.ContextualCommands.Rules;
 using Ixdalin.Intrusion.Api.Application.Services.DeviceTypes;
 using Ixdalin.Intrusion.Api.Application.Services.Publishers;
-using Ixdalin.Intrusion.Api.Models;
 using Ixdalin.Intrusion.Api.Models.ContextualCommands;
 using Ixdalin.Intrusion.Domain.Common;
 using Ixdalin.MessageBroker.Contracts.Payloads;
