@@ -1,6 +1,5 @@
 using Autofac;
 using Ixdalin.Intrusion.Api.Consumers;
-using Ixdalin.MessageBroker.Contracts.RequestResponse;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.KeyValues;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.RpsApiConfiguration;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.States;

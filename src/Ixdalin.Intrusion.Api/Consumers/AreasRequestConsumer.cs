@@ -1,10 +1,8 @@
 using System;
 using System.Threading.Tasks;
 using AutoMapper;
-using Ixdalin.Core;
 using Ixdalin.Intrusion.Api.Application.Services.Areas;
 using Ixdalin.Intrusion.Api.Models;
-using Ixdalin.Intrusion.Domain;
 using Ixdalin.MessageBroker.Contracts.DomainSpecific;
 using Ixdalin.MessageBroker.Contracts.Payloads;
 using MassTransit;

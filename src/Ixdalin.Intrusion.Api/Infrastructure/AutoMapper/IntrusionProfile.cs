@@ -2,7 +2,6 @@ using AutoMapper;
 using Ixdalin.Intrusion.Api.Application.Services.Cursor;
 using Ixdalin.Intrusion.Api.Models;
 using Ixdalin.Intrusion.Ace.Integration.Models;
-using Ixdalin.MessageBroker.Contracts.RequestResponse;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.Areas;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.CommandTypes;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.Devices;

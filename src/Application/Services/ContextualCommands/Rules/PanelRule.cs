@@ -1,4 +1,3 @@
-using Ixdalin.Ace.Core;
 using Ixdalin.Intrusion.Api.Application.Services.ContextualCommands.RuleContexts;
 using Ixdalin.Intrusion.Api.Models.ContextualCommands;
 using Ixdalin.MessageBroker.Contracts.Payloads;

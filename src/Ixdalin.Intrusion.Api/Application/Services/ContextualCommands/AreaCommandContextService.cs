@@ -1,4 +1,3 @@
-using Ixdalin.Ace.Core;
 using Ixdalin.Intrusion.Api.Application.Services.AreaTypes;
 using Ixdalin.Intrusion.Api.Application.Services.Areas;
 using Ixdalin.Intrusion.Api.Application.Services.CommandTypes;

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Ixdalin.Intrusion.Domain.Common;
-using Ixdalin.MessageBroker.Contracts.Commands;
 using Ixdalin.MessageBroker.Contracts.Commands.Events;
 using Ixdalin.MessageBroker.Contracts.Payloads;
 using MassTransit;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixdalin.Intrusion.Domain.Common;
-using Ixdalin.MessageBroker.Contracts.Commands;
 using Ixdalin.MessageBroker.Contracts.Commands.States;
 using Ixdalin.MessageBroker.Contracts.Payloads;
 using MassTransit;

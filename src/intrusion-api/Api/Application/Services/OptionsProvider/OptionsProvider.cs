@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Ixdalin.Ace.Core.Extensions;
 using Ixdalin.Intrusion.Rps.Integration.Configuration;
 using Ixdalin.MessageBroker.Contracts.Payloads;
-using Ixdalin.MessageBroker.Contracts.RequestResponse;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.KeyValues;
 using MassTransit;
 using Microsoft.Extensions.Logging;
