@@ -60,7 +60,6 @@ every request verb takes --domain (default IP)";
 
             var settings = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ams.json"))).RootElement;
             var broker = settings.GetProperty("MessageBroker").Deserialize<MessageBrokerSettings>();
-            broker.VirtualHost = Environment.GetEnvironmentVariable("AMS_VIRTUAL_HOST") ?? broker.VirtualHost;
             var timeout = RequestTimeout.After(s: settings.GetProperty("TimeoutSeconds").GetInt32());
             var options = ParseOptions(args.Skip(1));
 
