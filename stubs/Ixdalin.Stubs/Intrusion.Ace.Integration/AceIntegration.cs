@@ -200,7 +200,7 @@ namespace Ixdalin.Intrusion.Ace.Integration.Services
             await FileLock.WaitAsync();
             try
             {
-                var data = JsonSerializer.Deserialize<Data>(await File.ReadAllTextAsync(_path), JsonOptions);
+                var data = await LoadAsync();
                 var index = data.Panels.FindIndex(x => x.Id == panel.Id);
                 data.Panels[index] = panel;
                 await File.WriteAllTextAsync(_path, JsonSerializer.Serialize(data, JsonOptions));
@@ -266,13 +266,15 @@ namespace Ixdalin.Intrusion.Ace.Integration.Services
             await FileLock.WaitAsync();
             try
             {
-                return JsonSerializer.Deserialize<Data>(await File.ReadAllTextAsync(_path), JsonOptions);
+                return await LoadAsync();
             }
             finally
             {
                 FileLock.Release();
             }
         }
+
+        private async Task<Data> LoadAsync() => JsonSerializer.Deserialize<Data>(await File.ReadAllTextAsync(_path), JsonOptions);
 
         private class Data
         {
