@@ -50,6 +50,8 @@ namespace Ixdalin.Intrusion.Api.Tests
 
         public JsonNode Read() => JsonNode.Parse(File.ReadAllText(_file));
 
+        public void Write(JsonNode data) => File.WriteAllText(_file, data.ToJsonString());
+
         public void Dispose() => File.Delete(_file);
     }
 }

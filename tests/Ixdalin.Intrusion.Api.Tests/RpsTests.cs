@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text.Json.Nodes;
@@ -93,6 +94,21 @@ namespace Ixdalin.Intrusion.Api.Tests
             Assert.Equal("INSYNC", (string)data.Read()["panels"][0]["state"]);
             Assert.Equal(written, data.Read().ToJsonString());
             Assert.Equal(PanelStates.InSync, await panelStates.GetPanelStateAsync(Headquarters));
+        }
+
+        [Fact]
+        public async Task Panel_state_that_failed_to_reach_ace_is_written_when_set_again()
+        {
+            using var data = new AceData();
+            var panelStates = data.Resolve<PanelStateService>();
+            var original = data.Read();
+
+            data.Dispose();
+            await Assert.ThrowsAsync<FileNotFoundException>(() => panelStates.SetPanelStateAsync(Headquarters, PanelStates.InSync));
+            data.Write(original);
+            await panelStates.SetPanelStateAsync(Headquarters, PanelStates.InSync);
+
+            Assert.Equal("INSYNC", (string)data.Read()["panels"][0]["state"]);
         }
 
         private Task<IRpsApiEndpointValidationResponse> ValidateAsync(string address, string password) =>

@@ -60,9 +60,9 @@ namespace Ixdalin.Intrusion.Api.Application.Services.PanelState
                 }
 
                 _logger.LogInformation("Panel: {0} - Updating panel state: {1} -> {2}", panelId, state, newState);
-                _panelStates[panelId] = newState;
-
                 await UpdateDatabaseAsync(panelId, ToString(newState));
+
+                _panelStates[panelId] = newState;
             }
             finally
             {
