@@ -24,7 +24,7 @@ namespace Ixdalin.Intrusion.Api.Tests
         {
             var data = JsonNode.Parse(File.ReadAllText(Path.Combine(ServiceFixture.RepositoryRoot, "stubs", "ace-data.json")));
             change?.Invoke(data);
-            File.WriteAllText(_file, data.ToJsonString());
+            Write(data);
         }
 
         /// <summary>
