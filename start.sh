@@ -11,5 +11,5 @@ stubs/ams serve > .run/ams.log 2>&1 &
 ams_pid=$!
 trap 'kill $ams_pid 2>/dev/null' EXIT
 until grep -q "AMS peers serving" .run/ams.log; do sleep 0.5; done
-cd src/bin/Debug/net10.0
+cd src/Ixdalin.Intrusion.Api/bin/Debug/net10.0
 DatabaseOptions__ConnectionString="Data Source=$OLDPWD/.run/ace-data.json" dotnet Ixdalin.Intrusion.Api.dll

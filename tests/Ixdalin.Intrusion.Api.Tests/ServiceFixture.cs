@@ -88,7 +88,7 @@ namespace Ixdalin.Intrusion.Api.Tests
             }
 
             var configuration = Path.GetFileName(Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory)));
-            var serviceDirectory = Path.Combine(RepositoryRoot, "src", "bin", configuration, "net10.0");
+            var serviceDirectory = Path.Combine(RepositoryRoot, "src", "Ixdalin.Intrusion.Api", "bin", configuration, "net10.0");
             var start = new ProcessStartInfo("dotnet", "Ixdalin.Intrusion.Api.dll")
             {
                 WorkingDirectory = serviceDirectory,
