@@ -9,7 +9,7 @@ using Ixdalin.MessageBroker.Contracts.RequestResponse.AreaTypes;
 using System.Linq;
 using Ixdalin.Intrusion.Api.Application.Services.AreaTypes;
 using AreaType = Ixdalin.Intrusion.Api.Models.AreaType;
-using DomainBasedMessage = Ixdalin.MessageBroker.Contracts.Payloads.AreaType;
+using AreaTypePayload = Ixdalin.MessageBroker.Contracts.Payloads.AreaType;
 
 namespace Ixdalin.Intrusion.Api.Consumers
 {
@@ -55,7 +55,7 @@ namespace Ixdalin.Intrusion.Api.Consumers
             {
                 var areaTypes = _areaTypeProvider.GetAreaTypes();
 
-                var mappedAreaTypes = _mapper.Map<IEnumerable<AreaType>, IEnumerable<DomainBasedMessage>>(areaTypes);
+                var mappedAreaTypes = _mapper.Map<IEnumerable<AreaType>, IEnumerable<AreaTypePayload>>(areaTypes);
 
                 var response = new AreaTypeResponse(mappedAreaTypes);
 
@@ -69,12 +69,12 @@ namespace Ixdalin.Intrusion.Api.Consumers
 
         private class AreaTypeResponse : IAreaTypesResponse
         {
-            public AreaTypeResponse(IEnumerable<DomainBasedMessage> areaTypes)
+            public AreaTypeResponse(IEnumerable<AreaTypePayload> areaTypes)
             {
                 AreaTypes = areaTypes.ToList();
             }
 
-            public IList<DomainBasedMessage> AreaTypes { get; }
+            public IList<AreaTypePayload> AreaTypes { get; }
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Ixdalin.Intrusion.Api.Consumers
             var query = _mapper.Map<IEventTypesRequest, EventTypeQuery>(request);
 
             // filter, then page results; one more than requested tells whether there is a next page
-            var filtered = FilterEvenTypes(query).Skip(query.Skip).Take(query.Take + 1).ToList();
+            var filtered = FilterEventTypes(query).Skip(query.Skip).Take(query.Take + 1).ToList();
             int? nextPage = filtered.Count > query.Take ? query.Skip + query.Take : (int?)null;
 
             var eventTypes = _mapper.Map<IEnumerable<Sdk.Integration.Models.EventType>, IEnumerable<MessageBroker.Contracts.Payloads.EventType>>(filtered.Take(query.Take));

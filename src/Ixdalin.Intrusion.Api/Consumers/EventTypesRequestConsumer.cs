@@ -43,7 +43,7 @@ namespace Ixdalin.Intrusion.Api.Consumers
             await context.RespondAsync(response);
         }
 
-        private IQueryable<Ixdalin.Intrusion.Sdk.Integration.Models.EventType> FilterEvenTypes(EventTypeQuery request)
+        private IQueryable<Ixdalin.Intrusion.Sdk.Integration.Models.EventType> FilterEventTypes(EventTypeQuery request)
         {
             IQueryable<Ixdalin.Intrusion.Sdk.Integration.Models.EventType> eventTypes = _eventTypeProvider.GetEventTypes().AsQueryable();
 

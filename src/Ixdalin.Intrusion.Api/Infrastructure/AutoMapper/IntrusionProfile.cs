@@ -118,7 +118,7 @@ namespace Ixdalin.Intrusion.Api.Infrastructure.AutoMapper
                     d.DeviceId,
                     d.DeviceName,
                     d.DeviceTypeId,
-                    MapCusor(d.PagingRequest),
+                    MapCursor(d.PagingRequest),
                     MapLimit(d.PagingRequest)));
 
             this.CreateMap<Models.DeviceQueryResponse, IDevicesResponse>()
@@ -131,7 +131,7 @@ namespace Ixdalin.Intrusion.Api.Infrastructure.AutoMapper
                     d.AreaId,
                     d.AreaTypeId,
                     d.UserContext,
-                    MapCusor(d.PagingRequest),
+                    MapCursor(d.PagingRequest),
                     MapLimit(d.PagingRequest)));
 
             this.CreateMap<Models.AreaQueryResponse, IAreasResponse>()
@@ -146,7 +146,7 @@ namespace Ixdalin.Intrusion.Api.Infrastructure.AutoMapper
                     d.Name,
                     d.Category,
                     d.Tag,
-                    MapCusor(d.PagingRequest),
+                    MapCursor(d.PagingRequest),
                     MapLimit(d.PagingRequest)));
 
             this.CreateMap<IxdalinCommandTypesResponse, ICommandTypesResponse>()
@@ -161,7 +161,7 @@ namespace Ixdalin.Intrusion.Api.Infrastructure.AutoMapper
                     d.EventTypeId,
                     d.Category,
                     d.Tag,
-                    MapCusor(d.PagingRequest),
+                    MapCursor(d.PagingRequest),
                     MapLimit(d.PagingRequest)));
 
             this.CreateMap<IxdalinEventTypesResponse, IEventTypesResponse>()
@@ -173,7 +173,7 @@ namespace Ixdalin.Intrusion.Api.Infrastructure.AutoMapper
             return nextCursor.HasValue ? new Base64CursorTransform().EncodeInt(nextCursor.Value) : null;
         }
 
-        private static int MapCusor(MessageBroker.Contracts.Payloads.PagingRequest? pagingRequest)
+        private static int MapCursor(MessageBroker.Contracts.Payloads.PagingRequest? pagingRequest)
         {
             return !string.IsNullOrEmpty(pagingRequest?.Cursor) ? new Base64CursorTransform().DecodeInt(pagingRequest.Cursor) : 0;
         }

@@ -21,14 +21,14 @@ namespace Ixdalin.Intrusion.Api.Application.Services.AreaTypes
 
 			// build area types
 			var areaTypes = BuildAreaTypes();
-			foreach (var ct in areaTypes)
+			foreach (var areaType in areaTypes)
 			{
-				if (ct.Id.Length > 32)
+				if (areaType.Id.Length > 32)
 				{
 					throw new Exception("Max. area type identifier length exceeded");
 				}
 
-				if (ct.DomainId.Length > 8)
+				if (areaType.DomainId.Length > 8)
 				{
 					throw new Exception("Max. domain length exceeded");
 				}

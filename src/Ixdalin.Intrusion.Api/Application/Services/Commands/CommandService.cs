@@ -33,17 +33,17 @@ namespace Ixdalin.Intrusion.Api.Application.Services.Commands
             {
                 try
                 {
-                    var main = await commandHandler.HandleCommandAsync(context.CommandTypeId, context.DeviceId);
-                    if (!(main is null))
+                    var handlerResult = await commandHandler.HandleCommandAsync(context.CommandTypeId, context.DeviceId);
+                    if (!(handlerResult is null))
                     {
-                        if (main.IsNotFound)
+                        if (handlerResult.IsNotFound)
                         {
-                            return CommandResult.NotFound(main.Message);
+                            return CommandResult.NotFound(handlerResult.Message);
                         }
 
-                        return main.Success
+                        return handlerResult.Success
                                    ? CommandResult.Ok()
-                                   : CommandResult.Error(main.ErrorCode, main.Message);
+                                   : CommandResult.Error(handlerResult.ErrorCode, handlerResult.Message);
                     }
                 }
                 catch (Exception ex)
@@ -69,22 +69,22 @@ namespace Ixdalin.Intrusion.Api.Application.Services.Commands
             {
                 try
                 {
-                    var main = await commandHandler.HandleCommandAsync(context.CommandTypeId, context.DeviceIds);
-                    if (!(main is null))
+                    var handlerResults = await commandHandler.HandleCommandAsync(context.CommandTypeId, context.DeviceIds);
+                    if (!(handlerResults is null))
                     {
-                        foreach (var acr in main)
+                        foreach (var handlerResult in handlerResults)
                         {
-                            if (acr.IsNotFound)
+                            if (handlerResult.IsNotFound)
                             {
-                                results.Add(CommandResult.NotFound(acr.Message));
+                                results.Add(CommandResult.NotFound(handlerResult.Message));
                             }
-                            else if (acr.Success)
+                            else if (handlerResult.Success)
                             {
                                 results.Add(CommandResult.Ok());
                             }
                             else
                             {
-                                results.Add(CommandResult.Error(acr.ErrorCode, acr.Message));
+                                results.Add(CommandResult.Error(handlerResult.ErrorCode, handlerResult.Message));
                             }
                         }
 

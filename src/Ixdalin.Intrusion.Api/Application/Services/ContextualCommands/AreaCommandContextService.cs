@@ -19,7 +19,7 @@ namespace Ixdalin.Intrusion.Api.Application.Services.ContextualCommands
     /// </summary>
     internal class AreaCommandContextService : IAreaCommandContextService
     {
-        private readonly ILogger<DeviceCommandContextService> _logger;
+        private readonly ILogger<AreaCommandContextService> _logger;
         private readonly IAreaTypeProvider _areaTypeProvider;
         private readonly IAreaProvider _areaProvider;
         private readonly ICommandTypeProvider _commandTypeProvider;
@@ -50,7 +50,7 @@ namespace Ixdalin.Intrusion.Api.Application.Services.ContextualCommands
         ///     A collection of <see cref="ICommandRule" /> command rule instances to be applied to the
         ///     context when <see cref="QueryAsync" /> is called.
         /// </param>
-        public AreaCommandContextService(ILogger<DeviceCommandContextService> logger,
+        public AreaCommandContextService(ILogger<AreaCommandContextService> logger,
             IAreaProvider areaProvider,
             IAreaTypeProvider areaTypeProvider, 
             ICommandTypeProvider commandTypeProvider,

@@ -21,37 +21,37 @@ namespace Ixdalin.Intrusion.Api.Application.Services.DeviceTypes
         public DeviceTypeProvider(ILogger<DeviceTypeProvider> logger)
         {
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));
-            var devices = BuildDeviceTypes();
+            var deviceTypes = BuildDeviceTypes();
 
             // Validate identifier length
-            foreach (var device in devices)
+            foreach (var deviceType in deviceTypes)
             {
-                if (device.Id.Length > 50)
+                if (deviceType.Id.Length > 50)
                 {
                     throw new Exception("Max. device type identifier length exceeded");
                 }
 
-                if (device.DomainId.Length > 8)
+                if (deviceType.DomainId.Length > 8)
                 {
                     throw new Exception("Max. domain length exceeded");
                 }
 
                 // Apply common device family customizations
-                if (device.DeviceFamily == "DeviceFamilies.IPanels")
+                if (deviceType.DeviceFamily == "DeviceFamilies.IPanels")
                 {
-                    device.StateTypeIds.AddRange(new[] { "CONNECTION", "POWER_BAT", "POWER_AC", "EVENTLOG" });
-                    device.EventTypeIds.AddRange(new[] { "IPANEL.ST.CON.ONLINE", "IPANEL.ST.CON.OFFLINE", "IPANEL.ST.EVENTLOG.OK", "IPANEL.ST.EVENTLOG.ALERT", "IPANEL.ST.EVENTLOG.UNKNOWN", "IPANEL.ST.EVENTLOG.OVERFLOW", "IPANEL.ST.PWR.OK", "IPANEL.ST.PWR.ALERT", "IPANEL.ST.PWR.UNKNOWN", "IPANEL.ST.BAT.OK", "IPANEL.ST.BAT.ALERT", "IPANEL.ST.BAT.MISSING", "IPANEL.ST.BAT.UNKNOWN" });
-                    device.CommandTypeIds.AddRange(new[] { "IPanel_SyncTime" });
+                    deviceType.StateTypeIds.AddRange(new[] { "CONNECTION", "POWER_BAT", "POWER_AC", "EVENTLOG" });
+                    deviceType.EventTypeIds.AddRange(new[] { "IPANEL.ST.CON.ONLINE", "IPANEL.ST.CON.OFFLINE", "IPANEL.ST.EVENTLOG.OK", "IPANEL.ST.EVENTLOG.ALERT", "IPANEL.ST.EVENTLOG.UNKNOWN", "IPANEL.ST.EVENTLOG.OVERFLOW", "IPANEL.ST.PWR.OK", "IPANEL.ST.PWR.ALERT", "IPANEL.ST.PWR.UNKNOWN", "IPANEL.ST.BAT.OK", "IPANEL.ST.BAT.ALERT", "IPANEL.ST.BAT.MISSING", "IPANEL.ST.BAT.UNKNOWN" });
+                    deviceType.CommandTypeIds.AddRange(new[] { "IPanel_SyncTime" });
                 }
-                else if (device.DeviceFamily == "DeviceFamilies.IPoints")
+                else if (deviceType.DeviceFamily == "DeviceFamilies.IPoints")
                 {
-                    device.EventTypeIds.AddRange(new[] { "POINT.FAULT.ST.NORMAL", "POINT.FAULT.ST.FAULTED", "POINT.FAULT.ST.BYPASSED", "POINT.FAULT.ST.UNKNOWN", "POINT.ST.NORMAL", "POINT.ST.SHORT", "POINT.ST.OPEN", "POINT.ST.MISSING", "POINT.ST.UNKNOWN" });
-                    device.CommandTypeIds.AddRange(new[] { "IPoint_Bypass", "IPoint_UnBypass" });
-                    device.StateTypeIds.AddRange(new[] { "INTRUSION_POINT", "INTRUSION_POINT_FAULTED" });
+                    deviceType.EventTypeIds.AddRange(new[] { "POINT.FAULT.ST.NORMAL", "POINT.FAULT.ST.FAULTED", "POINT.FAULT.ST.BYPASSED", "POINT.FAULT.ST.UNKNOWN", "POINT.ST.NORMAL", "POINT.ST.SHORT", "POINT.ST.OPEN", "POINT.ST.MISSING", "POINT.ST.UNKNOWN" });
+                    deviceType.CommandTypeIds.AddRange(new[] { "IPoint_Bypass", "IPoint_UnBypass" });
+                    deviceType.StateTypeIds.AddRange(new[] { "INTRUSION_POINT", "INTRUSION_POINT_FAULTED" });
                 }
             }
 
-            _deviceTypes = devices.ToDictionary(x => x.Id);
+            _deviceTypes = deviceTypes.ToDictionary(x => x.Id);
         }
 
         public DeviceType GetDeviceType(string deviceTypeId)
