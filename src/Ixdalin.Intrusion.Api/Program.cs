@@ -9,7 +9,6 @@ using Microsoft.Extensions.Hosting;
 using Serilog;
 using System.IO;
 using System.Linq;
-using System.Runtime.Loader;
 using System.Diagnostics;
 using System.Globalization;
 using Microsoft.Extensions.DependencyInjection;
@@ -31,8 +30,6 @@ namespace Ixdalin.Intrusion.Api
             {
                 ConfigureConsole();
             }
-
-            var currentAssemblyloadContext = AssemblyLoadContext.Default;
 
             var host = CreateHostBuilder(args).Build();
             ConfigureCulture(host.Services.GetRequiredService<ICultureProvider>());

@@ -40,7 +40,7 @@ namespace Ixdalin.Intrusion.Api.Consumers
 
             var response = await HandleRequest(request);
             
-            await context.RespondAsync<ICommandExecutionResponse>((ICommandExecutionResponse)response);
+            await context.RespondAsync<ICommandExecutionResponse>(response);
         }
 
         public async Task Consume(ConsumeContext<IBulkCommandExecutionRequest> context)

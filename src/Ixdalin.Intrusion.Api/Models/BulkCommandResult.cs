@@ -16,8 +16,7 @@ namespace Ixdalin.Intrusion.Api.Models
         /// <param name="responses">The responses received for each command.</param>
         public BulkCommandResult(IEnumerable<ICommandExecutionResponse> responses)
         {
-            var commandResultEntries = responses?.ToList();
-            Responses = commandResultEntries ?? throw new ArgumentNullException(nameof(responses));
+            Responses = responses?.ToList() ?? throw new ArgumentNullException(nameof(responses));
         }
         
         /// <summary>

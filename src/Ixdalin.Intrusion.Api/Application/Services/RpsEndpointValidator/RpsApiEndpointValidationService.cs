@@ -5,7 +5,6 @@ using System.Security;
 using System.Threading.Tasks;
 
 using Ixdalin.Intrusion.Rps.Client;
-using Ixdalin.Intrusion.Rps.Client.Models;
 using Ixdalin.Intrusion.Rps.Integration.Configuration;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.RpsApiConfiguration;
 using Microsoft.Extensions.Logging;
@@ -42,7 +41,7 @@ namespace Ixdalin.Intrusion.Api.Application.Services.RpsEndpointValidator
                     throw new Exception("Failed to create client instance.");
                 }
 
-                TasksGetResponseModel t = await client.ScheduledTasks
+                await client.ScheduledTasks
                     .GetAllTaskStatusAsync();
 
                 return new RpsApiEndpointValidationResponse(200);
