@@ -28,7 +28,7 @@ namespace Ixdalin.Intrusion.Api.Consumers
                 return Task.CompletedTask;
             }
 
-            if (fact.Key == "RPS-API-Endpoint" && fact.KeyValueContext is null && fact.Value != null)
+            if (fact.Key == IntrusionConstants.RpsApiEndpointConfigKey && fact.KeyValueContext is null && fact.Value != null)
             {
                 HandleFact(fact);
             }

@@ -1,4 +1,5 @@
 using AutoMapper;
+using Ixdalin.Intrusion.Api.Application.Services.AreaTypes;
 using Ixdalin.Intrusion.Api.Application.Services.Cursor;
 using Ixdalin.Intrusion.Api.Models;
 using Ixdalin.Intrusion.Ace.Integration.Models;
@@ -76,7 +77,7 @@ namespace Ixdalin.Intrusion.Api.Infrastructure.AutoMapper
                     "IP",
                     d.Name,
                     null,
-                    "IArea",
+                    AreaTypeConstants.AreaTypeId_AreaId,
                     null,
                     d.PanelId,
                     null,

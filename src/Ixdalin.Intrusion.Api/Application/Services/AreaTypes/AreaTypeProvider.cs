@@ -65,11 +65,11 @@ namespace Ixdalin.Intrusion.Api.Application.Services.AreaTypes
 		private IEnumerable<AreaType> BuildAreaTypes()
 		{
 			yield return new AreaType(
-				"IArea",
+				AreaTypeConstants.AreaTypeId_AreaId,
 				"IP",
 				Resource.AreaTypeName_AREA,
 				null,
-				"AreaFamilies.IAreas",
+				AreaTypeConstants.AreaFamily_IAreas,
 				null,
 				null,
 				null,

@@ -37,13 +37,13 @@ namespace Ixdalin.Intrusion.Api.Application.Services.DeviceTypes
                 }
 
                 // Apply common device family customizations
-                if (deviceType.DeviceFamily == "DeviceFamilies.IPanels")
+                if (deviceType.DeviceFamily == DeviceTypeConstants.DeviceFamily_Panels)
                 {
                     deviceType.StateTypeIds.AddRange(new[] { "CONNECTION", "POWER_BAT", "POWER_AC", "EVENTLOG" });
                     deviceType.EventTypeIds.AddRange(new[] { "IPANEL.ST.CON.ONLINE", "IPANEL.ST.CON.OFFLINE", "IPANEL.ST.EVENTLOG.OK", "IPANEL.ST.EVENTLOG.ALERT", "IPANEL.ST.EVENTLOG.UNKNOWN", "IPANEL.ST.EVENTLOG.OVERFLOW", "IPANEL.ST.PWR.OK", "IPANEL.ST.PWR.ALERT", "IPANEL.ST.PWR.UNKNOWN", "IPANEL.ST.BAT.OK", "IPANEL.ST.BAT.ALERT", "IPANEL.ST.BAT.MISSING", "IPANEL.ST.BAT.UNKNOWN" });
                     deviceType.CommandTypeIds.AddRange(new[] { "IPanel_SyncTime" });
                 }
-                else if (deviceType.DeviceFamily == "DeviceFamilies.IPoints")
+                else if (deviceType.DeviceFamily == DeviceTypeConstants.DeviceFamily_Points)
                 {
                     deviceType.EventTypeIds.AddRange(new[] { "POINT.FAULT.ST.NORMAL", "POINT.FAULT.ST.FAULTED", "POINT.FAULT.ST.BYPASSED", "POINT.FAULT.ST.UNKNOWN", "POINT.ST.NORMAL", "POINT.ST.SHORT", "POINT.ST.OPEN", "POINT.ST.MISSING", "POINT.ST.UNKNOWN" });
                     deviceType.CommandTypeIds.AddRange(new[] { "IPoint_Bypass", "IPoint_UnBypass" });
@@ -73,22 +73,22 @@ namespace Ixdalin.Intrusion.Api.Application.Services.DeviceTypes
 
         private static IEnumerable<DeviceType> BuildDeviceTypes() =>
             new[] {
-                new DeviceType("IPanel_B9512G", "IP", Resource.DeviceTypeName_B9512G, null, "DeviceFamilies.IPanels"),
-                new DeviceType("IPanel_B8512G", "IP", Resource.DeviceTypeName_B8512G, null, "DeviceFamilies.IPanels"),
-                new DeviceType("IPanel_B6512", "IP", Resource.DeviceTypeName_B6512, null, "DeviceFamilies.IPanels"),
-                new DeviceType("IPanel_B5512", "IP", Resource.DeviceTypeName_B5512, null, "DeviceFamilies.IPanels"),
-                new DeviceType("IPanel_B4512", "IP", Resource.DeviceTypeName_B4512, null, "DeviceFamilies.IPanels"),
-                new DeviceType("IPanel_B3512", "IP", Resource.DeviceTypeName_B3512, null, "DeviceFamilies.IPanels"),
-                new DeviceType("IPoint_AuxPowerSupplyACSupervision", "IP", Resource.DeviceTypeName_Point_AuxPowerSupplyACSupervision, null, "DeviceFamilies.IPoints"),
-                new DeviceType("IPoint_Fire", "IP", Resource.DeviceTypeName_Point_Fire, null, "DeviceFamilies.IPoints"),
-                new DeviceType("IPoint_GasPoint", "IP", Resource.DeviceTypeName_Point_GasPoint, null, "DeviceFamilies.IPoints"),
-                new DeviceType("IPoint_InteriorArmedAndDisarmedResponse", "IP", Resource.DeviceTypeName_Point_InteriorArmedAndDisarmedResponse, null, "DeviceFamilies.IPoints"),
-                new DeviceType("IPoint_InteriorFollowerArmedAndDisarmedResponse", "IP", Resource.DeviceTypeName_Point_InteriorFollowerArmedAndDisarmedResponse, null, "DeviceFamilies.IPoints"),
-                new DeviceType("IPoint_PerimeterArmedAndDisarmedResponse", "IP", Resource.DeviceTypeName_Point_PerimeterArmedAndDisarmedResponse, null, "DeviceFamilies.IPoints"),
-                new DeviceType("IPoint_KeySwitchMaintained", "IP", Resource.DeviceTypeName_Point_KeySwitchMaintained, null, "DeviceFamilies.IPoints"),
-                new DeviceType("IPoint_KeySwitchMomentary", "IP", Resource.DeviceTypeName_Point_KeySwitchMomentary, null, "DeviceFamilies.IPoints"),
-                new DeviceType("IPoint_OpenClosePoint", "IP", Resource.DeviceTypeName_Point_OpenClosePoint, null, "DeviceFamilies.IPoints"),
-                new DeviceType("IPoint_TwentyFourHourArmedResponse", "IP", Resource.DeviceTypeName_Point_TwentyFourHourArmedResponse, null, "DeviceFamilies.IPoints"),
+                new DeviceType(DeviceTypeConstants.DeviceTypeId_Panel_B9512G, "IP", Resource.DeviceTypeName_B9512G, null, DeviceTypeConstants.DeviceFamily_Panels),
+                new DeviceType(DeviceTypeConstants.DeviceTypeId_Panel_B8512G, "IP", Resource.DeviceTypeName_B8512G, null, DeviceTypeConstants.DeviceFamily_Panels),
+                new DeviceType(DeviceTypeConstants.DeviceTypeId_Panel_B6512, "IP", Resource.DeviceTypeName_B6512, null, DeviceTypeConstants.DeviceFamily_Panels),
+                new DeviceType(DeviceTypeConstants.DeviceTypeId_Panel_B5512, "IP", Resource.DeviceTypeName_B5512, null, DeviceTypeConstants.DeviceFamily_Panels),
+                new DeviceType(DeviceTypeConstants.DeviceTypeId_Panel_B4512, "IP", Resource.DeviceTypeName_B4512, null, DeviceTypeConstants.DeviceFamily_Panels),
+                new DeviceType(DeviceTypeConstants.DeviceTypeId_Panel_B3512, "IP", Resource.DeviceTypeName_B3512, null, DeviceTypeConstants.DeviceFamily_Panels),
+                new DeviceType(DeviceTypeConstants.DeviceTypeId_Point_AuxPowerSupplyACSupervision, "IP", Resource.DeviceTypeName_Point_AuxPowerSupplyACSupervision, null, DeviceTypeConstants.DeviceFamily_Points),
+                new DeviceType(DeviceTypeConstants.DeviceTypeId_Point_Fire, "IP", Resource.DeviceTypeName_Point_Fire, null, DeviceTypeConstants.DeviceFamily_Points),
+                new DeviceType(DeviceTypeConstants.DeviceTypeId_Point_GasPoint, "IP", Resource.DeviceTypeName_Point_GasPoint, null, DeviceTypeConstants.DeviceFamily_Points),
+                new DeviceType(DeviceTypeConstants.DeviceTypeId_Point_InteriorArmedAndDisarmedResponse, "IP", Resource.DeviceTypeName_Point_InteriorArmedAndDisarmedResponse, null, DeviceTypeConstants.DeviceFamily_Points),
+                new DeviceType(DeviceTypeConstants.DeviceTypeId_Point_InteriorFollowerArmedAndDisarmedResponse, "IP", Resource.DeviceTypeName_Point_InteriorFollowerArmedAndDisarmedResponse, null, DeviceTypeConstants.DeviceFamily_Points),
+                new DeviceType(DeviceTypeConstants.DeviceTypeId_Point_PerimeterArmedAndDisarmedResponse, "IP", Resource.DeviceTypeName_Point_PerimeterArmedAndDisarmedResponse, null, DeviceTypeConstants.DeviceFamily_Points),
+                new DeviceType(DeviceTypeConstants.DeviceTypeId_Point_KeySwitchMaintained, "IP", Resource.DeviceTypeName_Point_KeySwitchMaintained, null, DeviceTypeConstants.DeviceFamily_Points),
+                new DeviceType(DeviceTypeConstants.DeviceTypeId_Point_KeySwitchMomentary, "IP", Resource.DeviceTypeName_Point_KeySwitchMomentary, null, DeviceTypeConstants.DeviceFamily_Points),
+                new DeviceType(DeviceTypeConstants.DeviceTypeId_Point_OpenClosePoint, "IP", Resource.DeviceTypeName_Point_OpenClosePoint, null, DeviceTypeConstants.DeviceFamily_Points),
+                new DeviceType(DeviceTypeConstants.DeviceTypeId_Point_TwentyFourHourArmedResponse, "IP", Resource.DeviceTypeName_Point_TwentyFourHourArmedResponse, null, DeviceTypeConstants.DeviceFamily_Points),
             };
     }
 }

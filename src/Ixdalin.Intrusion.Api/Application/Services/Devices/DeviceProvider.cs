@@ -9,6 +9,7 @@ namespace Ixdalin.Intrusion.Api.Application.Services.Devices
 
     using Ixdalin.Intrusion.Ace.Integration.Models;
     using Ixdalin.Intrusion.Ace.Integration.Services;
+    using Ixdalin.Intrusion.Api.Application.Services.DeviceTypes;
     using Ixdalin.Intrusion.Api.Application.Services.Panels;
     using Ixdalin.Intrusion.Api.Models;
     using Ixdalin.MessageBroker.Contracts.Payloads;
@@ -127,7 +128,7 @@ namespace Ixdalin.Intrusion.Api.Application.Services.Devices
                         return null;
                     }
 
-                    return $"IPanel_{deviceTypeId}";
+                    return $"{DeviceTypeConstants.DeviceTypePrefix}{deviceTypeId}";
                 }
 
                 return new Models.Device(panel.Id, "IP", panel.Name, null, ConvertDeviceTypeId(panel));

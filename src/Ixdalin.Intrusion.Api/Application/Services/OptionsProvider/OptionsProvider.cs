@@ -67,7 +67,7 @@ namespace Ixdalin.Intrusion.Api.Application.Services.OptionsProvider
 
         private sealed class KeyValueRequest : IKeyValueRequest
         {
-            public string Key => "RPS-API-Endpoint";
+            public string Key => IntrusionConstants.RpsApiEndpointConfigKey;
 
             public KeyValueContext KeyValueContext => default!;
         }

@@ -1,3 +1,4 @@
+using Ixdalin.Intrusion.Api.Application.Services.AreaTypes;
 using Ixdalin.Intrusion.Api.Application.Services.ContextualCommands.RuleContexts;
 using Ixdalin.Intrusion.Api.Application.Services.ContextualCommands.RuleHelpers;
 using Ixdalin.Intrusion.Api.Models.ContextualCommands;
@@ -56,7 +57,7 @@ namespace Ixdalin.Intrusion.Api.Application.Services.ContextualCommands.Rules
                 return;
 
             // Only modify the command state for area family devices. Area 0 handled by panel rule.
-            if (context.AreaType.AreaFamily != "AreaFamilies.IAreas")
+            if (context.AreaType.AreaFamily != AreaTypeConstants.AreaFamily_IAreas)
                 return;
 
             // Panel offline state overrides execution state.

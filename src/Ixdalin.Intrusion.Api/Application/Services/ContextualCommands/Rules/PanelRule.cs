@@ -1,4 +1,5 @@
 using Ixdalin.Intrusion.Api.Application.Services.ContextualCommands.RuleContexts;
+using Ixdalin.Intrusion.Api.Application.Services.DeviceTypes;
 using Ixdalin.Intrusion.Api.Models.ContextualCommands;
 using Ixdalin.MessageBroker.Contracts.Payloads;
 using Microsoft.Extensions.Logging;
@@ -25,7 +26,7 @@ namespace Ixdalin.Intrusion.Api.Application.Services.ContextualCommands.Rules
 
         private async Task ApplyDeviceAsync(DeviceCommandRuleContext context)
         {
-            if (context != null && context.DeviceType.DeviceFamily == "DeviceFamilies.IPanels")
+            if (context != null && context.DeviceType.DeviceFamily == DeviceTypeConstants.DeviceFamily_Panels)
             {
                 if (await _contextStateProvider.IsOfflineAsync(context.UserContext, context.Device.Id))
                 {

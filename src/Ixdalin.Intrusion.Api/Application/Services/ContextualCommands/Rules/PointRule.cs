@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Ixdalin.Intrusion.Ace.Integration.Services;
 using Ixdalin.Intrusion.Api.Application.Services.ContextualCommands.RuleContexts;
 using Ixdalin.Intrusion.Api.Application.Services.ContextualCommands.RuleHelpers;
+using Ixdalin.Intrusion.Api.Application.Services.DeviceTypes;
 using Ixdalin.Intrusion.Api.Models.ContextualCommands;
 using Ixdalin.MessageBroker.Contracts.Payloads;
 using Microsoft.Extensions.Logging;
@@ -38,7 +39,7 @@ namespace Ixdalin.Intrusion.Api.Application.Services.ContextualCommands.Rules
                 return;
             }
 
-            if (context.DeviceType.DeviceFamily != "DeviceFamilies.IPoints")
+            if (context.DeviceType.DeviceFamily != DeviceTypeConstants.DeviceFamily_Points)
             {
                 return;
             }
