@@ -11,7 +11,7 @@ using Xunit;
 namespace Ixdalin.Intrusion.Api.Tests
 {
     /// <summary>
-    /// J1-J5 and J12: the service starts, and answers the catalogue queries and the version command.
+    /// The service starts, and answers the catalogue queries and the version command.
     /// </summary>
     [Collection("service")]
     public class CatalogueTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace Ixdalin.Intrusion.Api.Tests
 {
     /// <summary>
-    /// J8-J11: commands on devices and the contextual commands of devices and areas, through the broker.
+    /// Commands on devices and the contextual commands of devices and areas, through the broker.
     /// </summary>
     [Collection("service")]
     public class CommandTests

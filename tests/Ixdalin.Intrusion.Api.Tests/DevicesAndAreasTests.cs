@@ -11,7 +11,7 @@ using Xunit;
 namespace Ixdalin.Intrusion.Api.Tests
 {
     /// <summary>
-    /// J6 and J7: devices and areas of the user's divisions from the ACE database, and the rules they rest on.
+    /// Devices and areas of the user's divisions from the ACE database, and the rules they rest on.
     /// </summary>
     [Collection("service")]
     public class DevicesAndAreasTests

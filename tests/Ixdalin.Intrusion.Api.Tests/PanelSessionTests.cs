@@ -6,7 +6,7 @@ using Xunit;
 namespace Ixdalin.Intrusion.Api.Tests
 {
     /// <summary>
-    /// J15 and J17: panel sessions follow the credentials in ACE, and connected panels publish their states and events.
+    /// Panel sessions follow the credentials in ACE, and connected panels publish their states and events.
     /// </summary>
     [Collection("service")]
     public class PanelSessionTests

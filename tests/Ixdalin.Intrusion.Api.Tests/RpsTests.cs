@@ -13,7 +13,7 @@ using Xunit;
 namespace Ixdalin.Intrusion.Api.Tests
 {
     /// <summary>
-    /// J13, J14 and J16: the RPS-API endpoint, its validation, and the periodic synchronization.
+    /// The RPS-API endpoint, its validation, and the periodic synchronization.
     /// </summary>
     [Collection("service")]
     public class RpsTests
