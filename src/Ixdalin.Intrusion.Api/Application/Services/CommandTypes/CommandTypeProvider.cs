@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Ixdalin.Intrusion.Api.Configuration;
 using Ixdalin.Intrusion.Api.Models;
 using Ixdalin.Intrusion.Api.Properties;
 using Microsoft.Extensions.Logging;
@@ -114,7 +115,7 @@ namespace Ixdalin.Intrusion.Api.Application.Services.CommandTypes
             // modify entries by adding custom properties
             commandTypes.ForEach(x =>
             {
-                x.Properties.Add("CommandTypePropertiesKeys.RequiredPermissionName", "IntrusionControl");
+                x.Properties.Add("CommandTypePropertiesKeys.RequiredPermissionName", nameof(CommandPermission.IntrusionControl));
             });
 
             return commandTypes;
