@@ -1,9 +1,15 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Ixdalin.Intrusion.Api.Application.Services.Commands;
+using Ixdalin.Intrusion.Api.Models;
 using Ixdalin.Intrusion.Api.Properties;
+using Ixdalin.Intrusion.Sdk.Integration.CommandHandlers;
 using Ixdalin.MessageBroker.Contracts.Payloads;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.Commands;
 using Ixdalin.MessageBroker.Contracts.RequestResponse.ContextualCommands;
+using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
 namespace Ixdalin.Intrusion.Api.Tests
@@ -53,6 +59,18 @@ namespace Ixdalin.Intrusion.Api.Tests
             });
 
             Assert.Equal((false, 404, "There is no command handler for command type IPoint_Explode"), (response.Success, response.ErrorCode, response.ErrorMessage));
+        }
+
+        [Fact]
+        public async Task A_command_whose_handler_crashes_fails_with_its_error_and_is_not_called_not_found()
+        {
+            var commands = new CommandService(NullLogger<CommandService>.Instance, new[] { new CrashingHandler() });
+
+            var result = await commands.ExecuteCommandAsync(new Models.CommandContext("IPoint_Bypass", "hq-point-1"));
+            var bulkResults = await commands.ExecuteBulkCommandAsync(new BulkCommandContext("IPoint_Bypass", new[] { "hq-point-1" }));
+
+            Assert.Equal((false, 500, "panel lost"), (result.Success, result.ErrorCode, result.ErrorMessage));
+            Assert.Equal(new[] { (false, 500, "panel lost") }, bulkResults.Select(x => (x.Success, x.ErrorCode, x.ErrorMessage)));
         }
 
         [Fact]
@@ -106,6 +124,15 @@ namespace Ixdalin.Intrusion.Api.Tests
             {
                 DomainId = "IP", DeviceId = deviceId, UserContext = user,
             })).ContextualCommands;
+        }
+
+        private class CrashingHandler : ICommandHandler
+        {
+            public Task<CommandHandlerResult> HandleCommandAsync(string commandTypeId, string deviceId) =>
+                throw new InvalidOperationException("panel lost");
+
+            public Task<IEnumerable<CommandHandlerResult>> HandleCommandAsync(string commandTypeId, IEnumerable<string> deviceIds) =>
+                throw new InvalidOperationException("panel lost");
         }
     }
 }

@@ -56,6 +56,7 @@ namespace Ixdalin.Intrusion.Api.Consumers
             catch (Exception e)
             {
                 _logger.LogError(e, "Failed to handle event types request");
+                throw;
             }
         }
 

@@ -50,6 +50,7 @@ namespace Ixdalin.Intrusion.Api.Application.Services.Commands
                 {
                     _logger.LogError(ex, "Command handler crashed while executing command: '{0}' for device: '{1}'",
                                     context.CommandTypeId, context.DeviceId);
+                    return CommandResult.Error(500, ex.Message);
                 }
             }
 
@@ -95,6 +96,7 @@ namespace Ixdalin.Intrusion.Api.Application.Services.Commands
                 {
                     _logger.LogError(ex, "Command handler crashed while executing command type: '{0}' for devices: '{1}'",
                                      context.CommandTypeId, string.Join(", ", context.DeviceIds));
+                    return new[] { CommandResult.Error(500, ex.Message) };
                 }
             }
 
